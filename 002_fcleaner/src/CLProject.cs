@@ -877,7 +877,7 @@ namespace fcleaner
                 nStart++;
                 nLeadSpaces++;
             }
-            while (nPreLast > 0 && val[nPreLast] == ' ')
+            while (nPreLast >= nStart && val[nPreLast] == ' ')
             {
                 nPreLast--;
                 nLostSpaces++;
