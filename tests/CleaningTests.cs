@@ -35,6 +35,20 @@ namespace fcleaner.Tests
         }
 
         [Fact]
+        public void ColumnCapMode_SetsThatColumnsOwnRules_OthersKeepTheProjects()
+        {
+            CLProject prj = Project("A\tB\tC\r\naB\tcD\teF\r\n");
+            prj.CapMode = (int)CapitalizationMode.CM_ALL_BIG;
+            prj.ReloadColumnList();
+            prj.IsUnsaved = false;
+            prj.data.columns[0].op.mode = CapitalizationMode.CM_ALL_SMALL;     // own rules not in use (UseCustom false)
+            prj.data.columns[1].CapMode = (int)CapitalizationMode.CM_ALL_SMALL; // as the ColumnCapMode combo box sets it
+            Assert.True(prj.IsUnsaved);
+            prj.Run(null);
+            Assert.Equal("A\tB\tC\r\nAB\tcd\tEF\r\n", File.ReadAllText(prj.TargetFile));
+        }
+
+        [Fact]
         public void RowRules_SendDuplicatesAndBrokenRowsToTheirFiles_AndKeepTheHeader()
         {
             CLProject prj = Project("A\tB\r\nx\ty\r\n\r\nx\ty\r\nbroken\r\nz\tw\r\n");

@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Xml.Serialization;
 
 namespace fcleaner
 {
@@ -37,6 +38,25 @@ namespace fcleaner
             this.op.bDupSpaces = op.bDupSpaces;
             this.op.bLostSpaces = op.bLostSpaces;
             this.op.bDelNonPrint = op.bDelNonPrint;
+        }
+
+        /// <summary>
+        /// Bindable: capitalization mode of the column. Setting it makes the column use its own rules.
+        /// </summary>
+        [XmlIgnore()]
+        public int CapMode
+        {
+            get { return (int)op.mode; }
+            set
+            {
+                if (value != (int)op.mode)
+                {
+                    op.mode = (CapitalizationMode)value;
+                    UseCustom = true;
+                    if (PropertyChanged != null)
+                        PropertyChanged(this, new PropertyChangedEventArgs("CapMode"));
+                }
+            }
         }
     }
 }
