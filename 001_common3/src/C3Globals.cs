@@ -50,7 +50,7 @@ namespace common3
         }
         public static string LocalTimeFormat()
         {
-            return ci.DateTimeFormat.LongTimePattern.ToUpper().Replace("H", "HH");
+            return ci.DateTimeFormat.LongTimePattern.ToUpper().Replace("HH", "H").Replace("H", "HH");
         }
     }
 }

@@ -119,7 +119,7 @@ namespace common3
 					proc.Name = read.GetString(1);
 					proc.CreateDate = read.GetValue(2).ToString();
 					proc.ObjectType = read.GetString(3).ToLower();
-					proc.OriginalText = read.GetString(4);
+					proc.OriginalText = read.IsDBNull(4) ? "" : read.GetString(4);
 					if (proc.ObjectType.ToLower().Contains("function")) {
 						proc.ReturnDataType = read.GetString(5);
 						if (!read.IsDBNull(6)) proc.ReturnDataType = proc.ReturnDataType + "(" + read.GetValue(6).ToString() + ")";
@@ -243,7 +243,7 @@ namespace common3
 				string PK_NAME = read.GetString(12);
 				if (oldPK != FK_NAME) {
 					if (oldPK.Length != 0) {
-						if (!up || PKTABLE_NAME != FKTABLE_NAME || PKTABLE_OWNER != FKTABLE_OWNER) {
+						if (!up || rel.FromTable != rel.ToTable || rel.FromSchema != rel.ToSchema) {
 							tab.relations.Add(rel);
 						}
 						rel = new RelationshipProps();
@@ -261,7 +261,7 @@ namespace common3
 				rel.FromColumn.Add(PKCOLUMN_NAME);
 				rel.ToColumn.Add(FKCOLUMN_NAME);
 				// set the IsMigrated flag
-				foreach (ColumnProps column in tab.columns) {
+				if (!up) foreach (ColumnProps column in tab.columns) {
 					if (column.Name == FKCOLUMN_NAME) {
 						column.IsMigrated = true;
 						break;
@@ -313,7 +313,7 @@ namespace common3
 		public bool DeleteExtProp(DbObjProps tab, string prop) {
 			bool bres = true;
 			string Prefix = string.Format("exec sp_dropextendedproperty '{0}','{1}', '{{0}}',", Esc(prop), db.IsSql2000 ? "user" : "schema");
-			string sql = ExtPropsSQL(Prefix, null, tab);
+			string sql = ExtPropsSQL(Prefix, string.Format("exec sp_dropextendedproperty '{0}',", Esc(prop)), tab);
 			if (!db.Exec(sql)) {
 				C3Settings.log.Write(db);
 				bres = false;
@@ -326,7 +326,7 @@ namespace common3
 		// set the extended property to the table 
 		public bool SaveExtProp(DbObjProps tab, string prop, string descr) {
 			string sqllevel = db.IsSql2000 ? "user" : "schema";
-			string safe_descr = descr.Replace("'", "''");
+			string safe_descr = descr.Replace("'", "''").Replace("{", "{{").Replace("}", "}}");
 			string PrefixUpdate = string.Format("exec sp_updateextendedproperty '{0}','{1}','{2}', '{{0}}',", Esc(prop), safe_descr, sqllevel);
 			string PrefixAdd = string.Format("exec sp_addextendedproperty '{0}','{1}','{2}', '{{0}}',", Esc(prop), safe_descr, sqllevel);
 			bool bres = true;
@@ -345,7 +345,7 @@ namespace common3
 			} catch (Exception ex) {
 				db.SetError(ex, sql);
 			}
-			sql = ExtPropsSQL(bUpdate ? PrefixUpdate : PrefixAdd, null, tab);			
+			sql = ExtPropsSQL(bUpdate ? PrefixUpdate : PrefixAdd, string.Format("exec sp_{0}extendedproperty '{1}','{2}',", bUpdate ? "update" : "add", Esc(prop), safe_descr), tab);			
 			if (!db.Exec(sql)) {
 				C3Settings.log.Write(db);
 				bres = false;
@@ -588,7 +588,7 @@ namespace common3
 					LoadExtProps(tab.indexes[i]);
 					if (!db.IsSql2000) {
 						read.Close();
-						sql = string.Format("select is_disabled from sys.indexes where name='{0}'", Esc(tab.indexes[i].Name));
+						sql = string.Format("select is_disabled from sys.indexes where name='{0}' and object_id=object_id(N'{1}.{2}')", Esc(tab.indexes[i].Name), Esc(tab.QuotedSchema), Esc(tab.QuotedName));
 						cmd = OpenCommand(sql, ref read);
 						while (read.Read()) {
 							string is_disabled = read.GetValue(0).ToString();
@@ -709,7 +709,9 @@ namespace common3
 								tab.columns[i].OriginalDataType = read.GetString(4);
 								tab.columns[i].MaxLength = read.GetInt16(5);
 								if (tab.columns[i].OriginalDataType.ToLower().Contains("char")) {
-									tab.columns[i].OriginalDataType = tab.columns[i].OriginalDataType + "(" + tab.columns[i].MaxLength.ToString() + ")";
+									// max_length is in bytes (two a character for nchar/nvarchar), -1 for max
+									string len = tab.columns[i].MaxLength < 0 ? "max" : (tab.columns[i].OriginalDataType.ToLower().StartsWith("n") ? tab.columns[i].MaxLength / 2 : tab.columns[i].MaxLength).ToString();
+									tab.columns[i].OriginalDataType = tab.columns[i].OriginalDataType + "(" + len + ")";
 								}
 								break;
 							}
