@@ -91,7 +91,7 @@ namespace fcleaner
         private void DoRunProgress(object sender, ProgressChangedEventArgs e)
         {
             Ready.Text = String.Format("{0} %", e.ProgressPercentage);
-            mProgress.Value = (double)e.ProgressPercentage;
+            mProgress.Value = e.ProgressPercentage;
         }
 
         private void CheckAndReload()
@@ -116,26 +116,26 @@ namespace fcleaner
 
         private void OnHelp(object sender, ExecutedRoutedEventArgs e)
         {
-            string mol;
+            string page;
 
             switch( Tabs.SelectedIndex )
             {
-                case 1: mol = "options.html"; break;
-                case 2: mol = "columns.html"; break;
-                default: mol = "index.html"; break;
+                case 1: page = "options.html"; break;
+                case 2: page = "columns.html"; break;
+                default: page = "index.html"; break;
             }
-            System.Windows.Forms.Help.ShowHelp(null, C3Settings.HelpFile, mol);
+            System.Windows.Forms.Help.ShowHelp(null, C3Settings.HelpFile, page);
         }
 
-        private string GetAccociatedFilter()
+        private string GetAssociatedFilter()
         {
-            return project.FileFormat == 1 ? Properties.Resources.CsvFilter : Properties.Resources.TextFilter;
+            return project.data.ffFileFormat == CLProject.FileFormats.FF_SCV ? Properties.Resources.CsvFilter : Properties.Resources.TextFilter;
         }
 
         private void SelectSourceFile(object sender, RoutedEventArgs e)
         {
             Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
-            dlg.Filter = GetAccociatedFilter();
+            dlg.Filter = GetAssociatedFilter();
             dlg.Title = "Select Source Data File";
             if( dlg.ShowDialog() == true )
                 project.SourceFile = dlg.FileName;
@@ -144,7 +144,7 @@ namespace fcleaner
         private void SelectTargetFile(object sender, RoutedEventArgs e)
         {
             Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
-            dlg.Filter = GetAccociatedFilter();
+            dlg.Filter = GetAssociatedFilter();
             dlg.Title = "Save Cleaning Results to";
             if( dlg.ShowDialog() == true )
                 project.TargetFile = dlg.FileName;
@@ -162,7 +162,7 @@ namespace fcleaner
         private void SelectDubFile(object sender, RoutedEventArgs e)
         {
             Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
-            dlg.Filter = GetAccociatedFilter();
+            dlg.Filter = GetAssociatedFilter();
             dlg.Title = "Save Removed Duplicates to";
             if( dlg.ShowDialog() == true )
                 project.DubFile = dlg.FileName;
@@ -171,7 +171,7 @@ namespace fcleaner
         private void SelectBrokenFile(object sender, RoutedEventArgs e)
         {
             Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
-            dlg.Filter = GetAccociatedFilter();
+            dlg.Filter = GetAssociatedFilter();
             dlg.Title = "Save Broken Rows to";
             if( dlg.ShowDialog() == true )
                 project.BrokenFile = dlg.FileName;
