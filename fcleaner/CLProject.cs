@@ -16,7 +16,7 @@ using common3;
 namespace fcleaner
 {
     /// <summary>
-    /// World project class. Inherited from C3Project
+    /// Cleaning project class. Inherited from C3Project
     /// </summary>
     public class CLProject : C3Project
     {
@@ -822,7 +822,7 @@ namespace fcleaner
             foreach (char c in val)
             {
                 if (wasPunct && c != ' ')
-                    sOut           += ' ';
+                    sOut += ' ';
 
                 sOut += c;
                 wasPunct = c == '.' || c == '!' || c == '?';
@@ -844,9 +844,9 @@ namespace fcleaner
             foreach (char c in val)
             {
                 if (phrase)
-                    sOut       += (firstSymbol ? Char.ToUpper(c) : (wasSpace ? Char.ToLower(c) : c));
+                    sOut += (firstSymbol ? Char.ToUpper(c) : (wasSpace ? Char.ToLower(c) : c));
                 else
-                    sOut       += (wasSpace ? Char.ToUpper(c) : c);
+                    sOut += (wasSpace ? Char.ToUpper(c) : c);
 
                 if (!(wasSpace = (c == ' ')))
                     firstSymbol = false;
@@ -915,7 +915,7 @@ namespace fcleaner
             {
                 if (Char.IsControl(c))
                     continue;
-                sOut          += c;
+                sOut += c;
             }
             return sOut;
         }
@@ -973,7 +973,7 @@ namespace fcleaner
                 FileInfo src = new FileInfo(SourceFile);
                 long nRow = 0;
                 long nTotal = 0;
-                long nBach = 0;
+                long nEstimatedRows = 0;
                 long nCntr = 0;
 
                 long nChecked = 0;
@@ -1016,18 +1016,16 @@ namespace fcleaner
                     if (bsFile != null && !bsFile.Begin(BrokenFile, false, C3Settings.log))
                         bsFile = null;
 
-                    DateTime then = DateTime.Now;
-
                     String currentLine;
                     while ((currentLine = sr.ReadLine()) != null)
                     {
                         bool IsProcessed = false;
 
-                        nTotal += (long)currentLine.Length;
+                        nTotal += currentLine.Length;
                         if ((++nRow) == 25 && nTotal > 0)
                         {
-                            nBach = (src.Length / nTotal) * 25;
-                            nCntr = nBach / 100;
+                            nEstimatedRows = (src.Length / nTotal) * 25;
+                            nCntr = nEstimatedRows / 100;
                         }
 
                         if (nRow > 50)
@@ -1035,7 +1033,7 @@ namespace fcleaner
 
                         if (bgw != null && nCntr > 0 && nRow % nCntr == 0)
                         {
-                            if ((bgw.CancellationPending == true))
+                            if (bgw.CancellationPending)
                             {
                                 tgFile.Shutdown();
                                 if (dbFile != null)
@@ -1044,7 +1042,7 @@ namespace fcleaner
                                     bsFile.Shutdown();
                                 return;
                             }
-                            bgw.ReportProgress((int)((nRow * 100) / nBach));
+                            bgw.ReportProgress((int)((nRow * 100) / nEstimatedRows));
                         }
 
                         String line = currentLine.TrimEnd(trimLineEnd);
@@ -1122,9 +1120,6 @@ namespace fcleaner
                         dbFile.Write(dubStr);
                     if (bsFile != null && brkStr.Length > 0)
                         bsFile.Write(brkStr);
-
-                    DateTime now = DateTime.Now;
-                    TimeSpan elapsed = now - then;
 
                     tgFile.Shutdown();
                     sr.Close();
