@@ -144,10 +144,10 @@ namespace common3
 				cmd = OpenCommand(sql, ref read);
 				ProcProps proc = null;
 				while (read.Read()) {
-					string xxxSchema = read.GetString(0);
-					string xxxName = read.GetString(1);
-					if (xxxSchema != cur_schema || xxxName != cur_name) {
-						proc = procList[xxxSchema, xxxName];
+					string procSchema = read.GetString(0);
+					string procName = read.GetString(1);
+					if (procSchema != cur_schema || procName != cur_name) {
+						proc = procList[procSchema, procName];
 					}
 					ProcParameter parm = new ProcParameter();
 					parm.Name = read.GetString(2);
@@ -155,8 +155,8 @@ namespace common3
 					parm.DataType = read.GetString(4);
 					if (!read.IsDBNull(5)) parm.DataType = parm.DataType + "(" + read.GetValue(5).ToString() + ")";
 					proc.parms.Add(parm);
-					cur_schema = xxxSchema;
-					cur_name = xxxName;
+					cur_schema = procSchema;
+					cur_name = procName;
 				}
 			} catch (Exception ex) {
 				db.SetError(ex, sql);
@@ -229,7 +229,7 @@ namespace common3
 		private static void AddRelations(SqlDataReader read, bool up, ref TableProps tab) {
 			RelationshipProps rel = new RelationshipProps();
 			// IMPORTANT, the fk order MUST be taken in account, they can be listed in wrong order
-			string oldPK = "";
+			string oldFK = "";
 			while (read.Read()) {
 				string PKTABLE_OWNER = read.GetString(1);
 				string PKTABLE_NAME = read.GetString(2);
@@ -241,14 +241,14 @@ namespace common3
 				Int16 DELETE_RULE = read.GetInt16(10);
 				string FK_NAME = read.GetString(11);
 				string PK_NAME = read.GetString(12);
-				if (oldPK != FK_NAME) {
-					if (oldPK.Length != 0) {
+				if (oldFK != FK_NAME) {
+					if (oldFK.Length != 0) {
 						if (!up || rel.FromTable != rel.ToTable || rel.FromSchema != rel.ToSchema) {
 							tab.relations.Add(rel);
 						}
 						rel = new RelationshipProps();
 					}
-					oldPK = rel.ToKeyName = FK_NAME;
+					oldFK = rel.ToKeyName = FK_NAME;
 					rel.up = up;
 					rel.FromKeyName = PK_NAME;
 					rel.FromTable = PKTABLE_NAME;
@@ -269,7 +269,7 @@ namespace common3
 				}
 			}
 			// add the last relationship
-			if (oldPK.Length != 0) {
+			if (oldFK.Length != 0) {
 				if (!up || rel.FromTable != rel.ToTable || rel.FromSchema != rel.ToSchema) {
 					tab.relations.Add(rel);
 				}
